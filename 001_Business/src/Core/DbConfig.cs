@@ -25,6 +25,22 @@ namespace Business.Core
     }
 
     /// <summary>
+    /// Writes a Guid as its string form and reads it back from that text.
+    /// </summary>
+    public class GuidHandler : SqlMapper.TypeHandler<Guid>
+    {
+        public override void SetValue(IDbDataParameter parameter, Guid value)
+        {
+            parameter.Value = value.ToString();
+        }
+
+        public override Guid Parse(object value)
+        {
+            return Guid.Parse(value.ToString());
+        }
+    }
+
+    /// <summary>
     /// Writes a Guid as its string form and null as database null.
     /// </summary>
     public class NullableGuidHandler : SqlMapper.TypeHandler<Guid?>
