@@ -19,6 +19,7 @@ namespace Business.Core
             SqlMapper.AddTypeHandler(new DateTimeHandler());
             SqlMapper.AddTypeHandler(new NullableGuidHandler());
             SqlMapper.AddTypeHandler(new NullableDateTimeHandler());
+            SqlMapper.AddTypeHandler(new TimeSpanHandler());
 
 
         }
@@ -105,5 +106,21 @@ namespace Business.Core
         }
     }
 
+
+    /// <summary>
+    /// Writes a time of day as its text form, such as "08:00:00", and reads it back from that text.
+    /// </summary>
+    public class TimeSpanHandler : SqlMapper.TypeHandler<TimeSpan>
+    {
+        public override void SetValue(IDbDataParameter parameter, TimeSpan value)
+        {
+            parameter.Value = value.ToString();
+        }
+
+        public override TimeSpan Parse(object value)
+        {
+            return TimeSpan.Parse(value.ToString());
+        }
+    }
 
 }

@@ -535,15 +535,13 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
     public async Task<AnnouncemetStudentData> FindPasswordAsync(string cardNo)
     {
         string sql = "select * from AnnouncemetDatas where Password = @cardNo";
-        // The parameter name differs only in case from @cardNo; the lookup depends on it being
-        // matched case-insensitively.
-        return await QueryFirstOrDefaultAsync<AnnouncemetStudentData>(sql, new { CardNo = cardNo });
+        return await QueryFirstOrDefaultAsync<AnnouncemetStudentData>(sql, new { cardNo });
     }
 
     public async Task<AnnouncemetStudentData?> FindCardNoAsync(string cardNo)
     {
         string sql = "select * from AnnouncemetDatas where CardNumber = @cardNo";
-        return await QueryFirstOrDefaultAsync<AnnouncemetStudentData>(sql, new { CardNo = cardNo });
+        return await QueryFirstOrDefaultAsync<AnnouncemetStudentData>(sql, new { cardNo });
     }
 
     public async Task<ResultDtoV2> AddStudentAnnouncement(int studentParentMatchId, string movementType, bool isSelected, string type = "Kart", string cardNo = "", string UUID = "", string tempImageId = "")
