@@ -219,6 +219,11 @@ public abstract class KioskJobs : IDisposable
         Assert.Equal("Ali Yılmaz", Assert.Single(list).StudentFullName);
         Assert.Empty((ICollection<ReceivedAnnouncementClient>)Repo.AnnouncementList(2, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1)));
         Assert.Empty((ICollection<ReceivedAnnouncementClient>)Repo.AnnouncementList(1, DateTime.Now.AddHours(1), DateTime.Now.AddHours(2)));
+        // Moved to the other half of the day (split at 12:45), it leaves the list of the whole day.
+        var otherHalf = DateTime.Today.Add(DateTime.Now.TimeOfDay < new TimeSpan(12, 45, 0) ? new TimeSpan(13, 0, 0) : new TimeSpan(12, 0, 0));
+        Assert.Single((ICollection<ReceivedAnnouncementClient>)Repo.AnnouncementList(1, DateTime.Today, DateTime.Today.AddDays(1)));
+        Repo.RunExecute("update StudentMovementResponses set ProcessDate = @otherHalf", new { otherHalf });
+        Assert.Empty((ICollection<ReceivedAnnouncementClient>)Repo.AnnouncementList(1, DateTime.Today, DateTime.Today.AddDays(1)));
     }
 
     [Fact]
