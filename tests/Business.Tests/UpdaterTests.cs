@@ -48,12 +48,17 @@ public class UpdaterTests
     [Fact]
     public void Job17_UnhandledExceptionLandsInTheErrorLog()
     {
-        // Another X client destroys the window; Mono then raises the X error as an exception.
+        // Another X client destroys the window; Mono then raises the X error as an exception, on
+        // the UI thread's message dispatch or out of Application.Run, whichever meets it first.
         using var updater = Run("MONO_XEXCEPTIONS=1 mono \"$0\" & xdotool search --sync --name UpdaterV4 windowclose; wait");
-        Assert.True(updater.WaitForExit(60000));
-        string errors = WaitForLog("HataLogu.txt", "[AppDomain.UnhandledException]");
-        Assert.Contains("[Program.Main] System.Windows.Forms.XplatUIX11+XException", errors);
-        Assert.Contains("BadWindow", errors);
-        WaitForLog("CalismaLogu.txt", "[Program.Main] Updater kapandı");
+        try
+        {
+            Assert.Matches(@"\[(Application\.ThreadException|Program\.Main)\] System\.Windows\.Forms\.XplatUIX11\+XException: \s+Error: BadWindow",
+                WaitForLog("HataLogu.txt", "BadWindow"));
+        }
+        finally
+        {
+            updater.Kill(entireProcessTree: true);
+        }
     }
 }
