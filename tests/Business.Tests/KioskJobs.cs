@@ -41,7 +41,7 @@ public abstract class KioskJobs : IDisposable
         new() { Id = id, ClientType = "Sınıf", ClassroomIds = classroomIds, UserName = "ekran" + id, DisplayName = "Ekran " + id };
 
     /// <summary>A student with card CARD-ALI, displays 1 ("1,3") and 2 ("13"), personnel with card CARD-P.</summary>
-    protected async Task Seed(SyncStudentDto? student = null)
+    protected void Seed(SyncStudentDto? student = null)
     {
         Assert.True((bool)Repo.SyncAnnouncmentLocal(new List<SyncStudentDto> { student ?? Student(1, "CARD-ALI") }));
         Assert.True((bool)Repo.SyncClientLocal(new List<Client> { Display(1, "1,3"), Display(2, "13"), new() { Id = 3, ClientType = "Kiosk", ClassroomIds = "3" } }));
@@ -122,7 +122,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Job08_ReadIsIdentifiedStudentFirstThenPersonnel()
     {
-        await Seed();
+        Seed();
         ReadedData card = await Repo.FindCardNumberManagerV2("CARD-ALI", "Kart");
         ReadedData password = await Repo.FindCardNumberManagerV2("PCARD-ALI", "Şifre");
         ReadedData staff = await Repo.FindCardNumberManagerV2("CARD-P", "Kart");
@@ -136,7 +136,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Job09_ReadIsAnnouncedOrLoggedAsStaffOrNotFound()
     {
-        await Seed();
+        Seed();
         ResultDtoV2 student = await Repo.FindCardNumberManager("CARD-ALI", "Kart");
         ResultDtoV2 staff = await Repo.FindCardNumberManager("CARD-P", "Kart");
         ResultDtoV2 unknown = await Repo.FindCardNumberManager("YOK", "Kart");
@@ -151,7 +151,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Job10_StudentIsAnnouncedToTheDisplaysOfItsClassroom()
     {
-        await Seed();
+        Seed();
         var temp = Guid.NewGuid();
         foreach (ResultDtoV2 result in new[] { await Repo.AddStudentAnnouncement(1, "Giriş", true), await Repo.AddStudentAnnouncementV2(1, "Çıkış", true, "Kart", "CARD-ALI", "", temp.ToString()) })
         {
@@ -174,7 +174,7 @@ public abstract class KioskJobs : IDisposable
     [InlineData(null, null, null, true)]
     public async Task Rule_AnnouncementHours(string? dayName, string? start, string? end, bool announced)
     {
-        await Seed();
+        Seed();
         if (dayName != null)
         {
             dayName = dayName == "AnotherDay" ? DateTime.Now.AddDays(1).DayOfWeek.ToString() : dayName;
@@ -189,7 +189,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Rule_UnselectedMovementIsOnlyRecordedAndUnknownMatchIsRefused()
     {
-        await Seed();
+        Seed();
         ResultDtoV2 unselected = await Repo.AddStudentAnnouncement(1, "Çıkış", false);
         Assert.True(unselected.Success);
         Assert.Equal((1, 0), (Count("StudentMovements"), Count("StudentMovementResponses")));
@@ -200,7 +200,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Rule_FlaggedAnnouncementClassTakesTheClassroomOfTheCurrentWindow()
     {
-        await Seed(Student(1, "CARD-ALI", classroomId: 13, announcementClass: true));
+        Seed(Student(1, "CARD-ALI", classroomId: 13, announcementClass: true));
         // With no window the student's own classroom is kept: display 2 ("13").
         ResultDtoV2 own = await Repo.AddStudentAnnouncement(1, "Giriş", true);
         Assert.Equal(new[] { "ekran2" }, ((StudentAnnouncementDto)own.Payload!).ClientUserName);
@@ -213,7 +213,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Job11_DisplayListsItsAnnouncementsInTheRange()
     {
-        await Seed();
+        Seed();
         await Repo.AddStudentAnnouncement(1, "Giriş", true);
         ICollection<ReceivedAnnouncementClient> list = Repo.AnnouncementList(1, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
         Assert.Equal("Ali Yılmaz", Assert.Single(list).StudentFullName);
@@ -229,7 +229,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Job12_MarkedRowsLeaveTheUploadQueue()
     {
-        await Seed();
+        Seed();
         await Repo.AddStudentAnnouncement(1, "Giriş", true);
         var movement = Assert.Single((IEnumerable<StudentMovement>)await Repo.StudentMovementsNotSenkron());
         var response = Assert.Single((IEnumerable<StudentMovementResponse>)await Repo.StudentMovementResponsesNotSenkron());
@@ -242,7 +242,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Job13_MovementIsFoundByGuidAndGetsTheWebcamUrl()
     {
-        await Seed();
+        Seed();
         var temp = Guid.NewGuid();
         await Repo.AddStudentAnnouncementV2(1, "Giriş", true, "Kart", "CARD-ALI", "", temp.ToString());
         Repo.UpdateStudentMovementWebcamUrl(temp, "http://kamera/1.jpg");
@@ -253,7 +253,7 @@ public abstract class KioskJobs : IDisposable
     [Fact]
     public async Task Job14_ClientsOfATypeComeBack()
     {
-        await Seed();
+        Seed();
         Assert.Equal(new[] { 1, 2 }, ((IEnumerable<Client>)Repo.FindByClientType("Sınıf")).Select(c => c.Id));
         Assert.Equal(new[] { 3 }, ((IEnumerable<Client>)await Repo.FindByClientTypeAsync("Kiosk")).Select(c => c.Id));
         Assert.Equal(new[] { "1,3", "13" }, ((IEnumerable<Client>)Repo.GetClientList()).Select(c => c.ClassroomIds));

@@ -47,7 +47,7 @@ public class SqlServerJobs : KioskJobs
     [Fact]
     public async Task Job11_ManagerListsTheDisplaysAnnouncements()
     {
-        await Seed();
+        Seed();
         await Repo.AddStudentAnnouncement(1, "Giriş", true);
         var list = new KioskManager().AnnouncementList(1, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
         Assert.Equal("Ali Yılmaz", Assert.Single(list).StudentFullName);
@@ -56,7 +56,7 @@ public class SqlServerJobs : KioskJobs
     [Fact]
     public async Task Job15_DeliveryMarksSetTheDatesAndRequeue()
     {
-        await Seed();
+        Seed();
         var temp = Guid.NewGuid();
         await Repo.AddStudentAnnouncementV2(1, "Giriş", true, "Kart", "", "", temp.ToString());
         var manager = new KioskManager();
