@@ -1,6 +1,8 @@
 using System.Data;
 using Dapper;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
+using SQLitePCL;
 using Utilities;
 using Newtonsoft.Json;
 
@@ -40,10 +42,20 @@ namespace Business.Repository
                 // Dosyayı oku ve komutlara göre böl
                 string script = File.ReadAllText(filePath);
 
-                // SQLite için komutları ';' ile ayır
+                // SQLite için komutları ';' ile ayır; tetikleyici gövdesindeki, metindeki ya da yorumdaki
+                // ';' komutu bitirmez (sqlite3_complete), parça sonrakiyle birleştirilir
                 string[] commands = script
-                    .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                    .Select(cmd => cmd.Trim())
+                    .Split(';')
+                    .Aggregate(new List<string>(), (parts, part) =>
+                    {
+                        if (parts.Count > 0 && raw.sqlite3_complete(parts[^1] + ";") == 0)
+                            parts[^1] += ";" + part;
+                        else
+                            parts.Add(part);
+                        return parts;
+                    })
+                    // Komuttan önceki yorum satırları atılır, yalnız yorumdan oluşan parça boş kalır
+                    .Select(cmd => Regex.Replace(cmd, @"^(\s*(--[^\n]*|/\*.*?\*/))*", "", RegexOptions.Singleline).Trim())
                     .Where(cmd => !string.IsNullOrWhiteSpace(cmd) && !cmd.StartsWith("--") && !cmd.StartsWith("/*"))
                     .ToArray();
 

@@ -1072,14 +1072,14 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
         // Setting Transferred back to 0 queues the updated response for sending to the server
         // again.
         string sql = "update StudentMovementResponses set ForverdedDate = @ForverdedDate , Transferred=0 where GuidId = @GuidId and ClientId = @ClientId";
-        RunExecute(sql, new { ForverdedDate = DateTime.Now, guidId, clientId });
+        RunExecute(sql, new { ForverdedDate = DateTime.Now, GuidId = guidId, ClientId = clientId });
     }
 
     internal void AnnouncementIsSuccess(int clientId, Guid guidId)
     {
         // As above, a successful announcement marks the row for re-sending.
         string sql = "update StudentMovementResponses set AnnouncementDate = @AnnouncementDate, Transferred=0 where GuidId = @GuidId and ClientId = @ClientId";
-        RunExecute(sql, new { AnnouncementDate = DateTime.Now, guidId, clientId });
+        RunExecute(sql, new { AnnouncementDate = DateTime.Now, GuidId = guidId, ClientId = clientId });
     }
 
     internal IEnumerable<ReceivedAnnouncement> NoAnnouncementResponseListByUsername(string username, int lastMinute)
@@ -1089,10 +1089,10 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
                         smr.ForverdedDate, smr.AnnouncementDate, smr.GuidId FROM StudentMovementResponses smr 
                         INNER JOIN StudentMovements sm ON smr.GuidId = sm.GuidId 
                         WHERE smr.ClientId = (SELECT Id FROM Clients WHERE UserName = @Username) 
-                        AND smr.ProcessDate >= datetime('now', '-' || @LastMinute || ' minutes') 
+                        AND smr.ProcessDate >= datetime('now', 'localtime', '-' || @LastMinute || ' minutes') 
                         AND (smr.AnnouncementDate IS NULL OR smr.ForverdedDate IS NULL) ";
 
-        return RunQuery<ReceivedAnnouncement>(sql, new { username, lastMinute });
+        return RunQuery<ReceivedAnnouncement>(sql, new { Username = username, LastMinute = lastMinute });
     }
 
     public new bool DatabaseExit()
