@@ -238,8 +238,7 @@ public class KioskRepositoryDapper : BaseRepository
         }
         catch (Exception ex)
         {
-
-
+            throw;
         }
 
     }
@@ -736,7 +735,11 @@ public class KioskRepositoryDapper : BaseRepository
                             }
                             if (studentMovementResponses.Count > 0)
                             {
-                                AddBulkStudentMovementResponse(studentMovementResponses);
+                                if (!AddBulkStudentMovementResponse(studentMovementResponses))
+                                {
+                                    resultDto.Message = "StudentMovementResponse eklenirken hata oluştu";
+                                    return resultDto;
+                                }
 
                                 var studentAnnouncementDto = new StudentAnnouncementDto
                                 {
@@ -782,7 +785,11 @@ public class KioskRepositoryDapper : BaseRepository
                 }
                 else
                 {
-                    StudentMovementAdd(data);
+                    if (StudentMovementAdd(data) == null)
+                    {
+                        resultDto.Message = "StudentMovement eklenirken hata oluştu";
+                        return resultDto;
+                    }
                     resultDto.Success = true;
                     resultDto.Message = "Kayıt başarılı, ancak öğrenci seçili olmadığı için anons işlemi kaydı yapılamadı !";
                 }
@@ -895,7 +902,11 @@ public class KioskRepositoryDapper : BaseRepository
                             }
                             if (studentMovementResponses.Count > 0)
                             {
-                                await AddBulkStudentMovementResponseAsync(studentMovementResponses);
+                                if (!await AddBulkStudentMovementResponseAsync(studentMovementResponses))
+                                {
+                                    resultDto.Message = "StudentMovementResponse eklenirken hata oluştu";
+                                    return resultDto;
+                                }
 
                                 var studentAnnouncementDto = new StudentAnnouncementDto
                                 {
@@ -943,7 +954,11 @@ public class KioskRepositoryDapper : BaseRepository
                 {
                     // The unselected path calls the synchronous insert even inside this async
                     // method.
-                    StudentMovementAdd(data);
+                    if (StudentMovementAdd(data) == null)
+                    {
+                        resultDto.Message = "StudentMovement eklenirken hata oluştu";
+                        return resultDto;
+                    }
                     resultDto.Success = true;
                     resultDto.Message = "Kayıt başarılı, ancak öğrenci seçili olmadığı için anons işlemi kaydı yapılamadı !";
                 }

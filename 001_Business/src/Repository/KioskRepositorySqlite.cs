@@ -216,7 +216,7 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
         }
         catch (Exception ex)
         {
-            
+            throw;
         }
     }
     public bool SyncAnnouncementTimeIntervalLocal(List<ClassroomAnnouncementTimeInterval> data)
@@ -653,7 +653,11 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
                             if (studentMovementResponses.Count > 0)
                             {
 
-                                AddBulkStudentMovementResponse(studentMovementResponses);
+                                if (!AddBulkStudentMovementResponse(studentMovementResponses))
+                                {
+                                    resultDto.Message = "StudentMovementResponse eklenirken hata oluştu";
+                                    return resultDto;
+                                }
                                 // ProcessDate comes from the last response built in memory, not
                                 // from the database rows.
                                 StudentAnnouncementDto anonsData = new StudentAnnouncementDto
@@ -702,7 +706,11 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
                 {
                     // An unselected movement is stored without time checks or screen responses and
                     // still counts as success.
-                    StudentMovementAdd(data);
+                    if (StudentMovementAdd(data) == null)
+                    {
+                        resultDto.Message = "StudentMovement eklenirken hata oluştu";
+                        return resultDto;
+                    }
                     resultDto.Success = true;
                     resultDto.Message = "Kayıt başarılı, ancak öğrenci seçili olmadığı için anons işlemi kaydı yapılamadı !";
                 }
@@ -816,7 +824,11 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
                             if (studentMovementResponses.Count > 0)
                             {
 
-                                await AddBulkStudentMovementResponseAsync(studentMovementResponses);
+                                if (!await AddBulkStudentMovementResponseAsync(studentMovementResponses))
+                                {
+                                    resultDto.Message = "StudentMovementResponse eklenirken hata oluştu";
+                                    return resultDto;
+                                }
 
                                 StudentAnnouncementDto anonsData = new StudentAnnouncementDto
                                 {
@@ -863,7 +875,11 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
                 else
                 {
                     // This branch writes through the synchronous insert even in the async variant.
-                    StudentMovementAdd(data);
+                    if (StudentMovementAdd(data) == null)
+                    {
+                        resultDto.Message = "StudentMovement eklenirken hata oluştu";
+                        return resultDto;
+                    }
                     resultDto.Success = true;
                     resultDto.Message = "Kayıt başarılı, ancak öğrenci seçili olmadığı için anons işlemi kaydı yapılamadı !";
                 }
