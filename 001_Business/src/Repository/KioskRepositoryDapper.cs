@@ -1040,8 +1040,8 @@ public class KioskRepositoryDapper : BaseRepository
         try
         {
             // OUTPUT INSERTED.* returns the stored row including its new identity Id. On error the
-            // method returns null, and the caller then fails on data.Id and reports the exception
-            // message.
+            // method returns null, and the caller reports a failure: the announcing path fails on
+            // data.Id with the exception message, the unselected path with its own message.
             string sql = @"
             INSERT INTO StudentMovements 
                 ( StudentId, ParentId, ParentType, ClassroomId, 
