@@ -72,9 +72,9 @@ namespace Business.Repository
                         {
                             // Only the console gets the exception message; the error log records
                             // only the failing SQL text.
-                            string ss = $"Hata Oluştu:\r\nSQL: {command}\r\nHata: {ex.Message}\r\n-----------------";
+                            string errorMessage = $"Hata Oluştu:\r\nSQL: {command}\r\nHata: {ex.Message}\r\n-----------------";
                             ULog.Error($"SQL komutu çalışma hatası: "+command);
-                            Console.WriteLine(ss);
+                            Console.WriteLine(errorMessage);
                         }
                     }
                 }

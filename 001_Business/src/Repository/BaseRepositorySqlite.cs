@@ -78,9 +78,9 @@ namespace Business.Repository
                         }
                         catch (Exception ex)
                         {
-                            string ss = $"Hata Oluştu:\r\nSQL: {command}\r\nHata: {ex.Message}\r\n-----------------";
+                            string errorMessage = $"Hata Oluştu:\r\nSQL: {command}\r\nHata: {ex.Message}\r\n-----------------";
                             ULog.Error($"SQL komutu çalışma hatası: " + command);
-                            Console.WriteLine(ss);
+                            Console.WriteLine(errorMessage);
                         }
                     }
                 }
