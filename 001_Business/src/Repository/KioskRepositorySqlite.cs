@@ -809,16 +809,16 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
                         if (anonsGonderilecekClientlar.Any())
                         {
 
-                            StudentMovementResponse? _studentMovementResponse = new StudentMovementResponse();
+                            StudentMovementResponse? studentMovementResponse = new StudentMovementResponse();
                             foreach (var anonsGonderilecekClient in anonsGonderilecekClientlar)
                             {
-                                _studentMovementResponse = new StudentMovementResponse
+                                studentMovementResponse = new StudentMovementResponse
                                 {
                                     StudentMovementId = data.Id,
                                     ClientId = anonsGonderilecekClient.Id,
                                     GuidId = data.GuidId
                                 };
-                                studentMovementResponses.Add(_studentMovementResponse);
+                                studentMovementResponses.Add(studentMovementResponse);
                             }
 
                             if (studentMovementResponses.Count > 0)
@@ -845,7 +845,7 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
                                         ParentId = data.ParentId,
                                         ParentImageUrl = data.ParentImageUrl,
                                         ParentType = data.ParentType,
-                                        ProcessDate = _studentMovementResponse.ProcessDate,
+                                        ProcessDate = studentMovementResponse.ProcessDate,
                                         StudentFullName = data.StudentFullName,
                                         StudentImageUrl = data.StudentImageUrl,
                                         StudentSoundUrl = data.StudentSoundUrl,
