@@ -495,12 +495,12 @@ public class KioskRepositoryDapper : BaseRepository
         ReadedData result = new ReadedData();
         if (readType == "Kart")
         {
-            result.DataType = "Student";
+            result.DataType = ReadedData.DataTypeStudent;
             result.Payload = await FindCardNoAsync(cardNo);
         }
         else if (readType == "Şifre")
         {
-            result.DataType = "Student";
+            result.DataType = ReadedData.DataTypeStudent;
             result.Payload = await FindPasswordAsync(cardNo);
         }
 
@@ -514,7 +514,7 @@ public class KioskRepositoryDapper : BaseRepository
             if (anyPersonnel is not null)
             {
                 result.Payload = anyPersonnel;
-                result.DataType = "Personnel";
+                result.DataType = ReadedData.DataTypePersonnel;
                 return result;
             }
         }

@@ -441,12 +441,12 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
         // personnel lookup.
         if (readType == "Kart")
         {
-            announcemetData.DataType = "Student";
+            announcemetData.DataType = ReadedData.DataTypeStudent;
             announcemetData.Payload = await FindCardNoAsync(cardNo);
         }
         else if (readType == "Şifre")
         {
-            announcemetData.DataType = "Student";
+            announcemetData.DataType = ReadedData.DataTypeStudent;
             announcemetData.Payload = await FindPasswordAsync(cardNo);
         }
 
@@ -460,7 +460,7 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
             if (personnel != null)
             {
                 announcemetData.Payload = personnel;
-                announcemetData.DataType = "Personnel";
+                announcemetData.DataType = ReadedData.DataTypePersonnel;
                 return announcemetData;
             }
         }
