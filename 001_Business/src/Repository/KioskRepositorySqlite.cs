@@ -436,35 +436,35 @@ public class KioskRepositorySqlite : BaseRepositorySqlite
     }
     public async Task<ReadedData> FindCardNumberManagerV2(string cardNo, string readType)
     {
-        ReadedData announcemetData = new ReadedData();
+        ReadedData readedData = new ReadedData();
         // Only "Kart" and "Şifre" look up students; any other read type goes straight to the
         // personnel lookup.
         if (readType == "Kart")
         {
-            announcemetData.DataType = ReadedData.DataTypeStudent;
-            announcemetData.Payload = await FindCardNoAsync(cardNo);
+            readedData.DataType = ReadedData.DataTypeStudent;
+            readedData.Payload = await FindCardNoAsync(cardNo);
         }
         else if (readType == "Şifre")
         {
-            announcemetData.DataType = ReadedData.DataTypeStudent;
-            announcemetData.Payload = await FindPasswordAsync(cardNo);
+            readedData.DataType = ReadedData.DataTypeStudent;
+            readedData.Payload = await FindPasswordAsync(cardNo);
         }
 
 
 
         // Personnel are searched only when no student matched, so a code used by both resolves to
         // the student.
-        if (announcemetData.Payload == null)
+        if (readedData.Payload == null)
         {
             var personnel = await FindPersonnelByCardNo(cardNo);
             if (personnel != null)
             {
-                announcemetData.Payload = personnel;
-                announcemetData.DataType = ReadedData.DataTypePersonnel;
-                return announcemetData;
+                readedData.Payload = personnel;
+                readedData.DataType = ReadedData.DataTypePersonnel;
+                return readedData;
             }
         }
-        return announcemetData;
+        return readedData;
     }
     public async Task<ResultDtoV2> FindCardNumberManager(string cardNo, string readType)
     {
