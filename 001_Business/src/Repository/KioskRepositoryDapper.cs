@@ -187,8 +187,8 @@ public class KioskRepositoryDapper : BaseRepository
     #region AppSetting
 
     /// <summary>
-    /// Same delete-then-insert pattern for AppSettings. The delete swallows its own errors, so the
-    /// insert runs even if old rows remain, and kept Ids may then collide.
+    /// Same delete-then-insert pattern for AppSettings. A failed delete fails the sync before any
+    /// insert runs.
     /// </summary>
     public bool SyncAppSettingLocal(List<AppSetting> data)
     {
